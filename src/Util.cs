@@ -55,9 +55,7 @@ namespace BrineNo
                 FileStream stream
                             = new FileStream(fName, FileMode.Append, FileAccess.Write);
 
-                // Writes one byte fewer than the buffer holds, so the final byte of the newline is
-                // dropped.
-                stream.Write(buffer, 0, buffer.Length - 1);
+                stream.Write(buffer, 0, buffer.Length);
                 stream.Flush();
                 stream.Close();
             }
