@@ -326,6 +326,7 @@ namespace BrineNo
 
         private void tmStateCheck_Tick(object sender, EventArgs e)
         {
+            lbState.Text = isRun ? "승인중" : "대기중";
         }
 
         private void WebMod_Load(object sender, EventArgs e)
