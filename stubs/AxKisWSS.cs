@@ -94,7 +94,7 @@ namespace AxKisWSSLib
             bool secure = inSslYN == "Y";
             try
             {
-                var candidate = new WebSocketServer(IPAddress.Parse(inIPAddress), inPort, secure) { ReuseAddress = true };
+                var candidate = new WebSocketServer(IPAddress.Parse(inIPAddress), inPort, secure);
                 candidate.Log.Output = (data, file) => { };
                 if (secure)
                 {
