@@ -108,7 +108,7 @@ namespace AxKisWSSLib
             }
             catch (Exception)
             {
-                return 3;
+                return 2;
             }
         }
 

@@ -38,6 +38,11 @@ namespace BrineNo.Tests
             return result;
         }
 
+        public static void Run(Action work)
+        {
+            ui.Send(state => work(), null);
+        }
+
         public static bool Listening(int port)
         {
             try

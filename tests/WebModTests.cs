@@ -27,7 +27,7 @@ namespace BrineNo.Tests
 
         public void Dispose()
         {
-            Host.Run(() => { webMod.Stop(); return 0; });
+            Host.Run(webMod.Stop);
         }
 
         static void AssertOut(string reply)
@@ -52,14 +52,14 @@ namespace BrineNo.Tests
 
             var other = new WebMod();
             Assert.False(Host.Run(() => other.Start("127.0.0.1", port)));
-            Host.Run(() => { other.Stop(); return 0; });
+            Host.Run(other.Stop);
         }
 
         [Fact]
         public void Stop_closes_both_servers_and_the_window()
         {
             Assert.True(Start());
-            Host.Run(() => { webMod.Stop(); return 0; });
+            Host.Run(webMod.Stop);
 
             Assert.False(Host.Listening(port));
             Assert.False(Host.Listening(port + 1));
@@ -154,7 +154,7 @@ namespace BrineNo.Tests
         {
             int logged = Host.Log().Length;
             Assert.True(Start());
-            Host.Run(() => { webMod.Stop(); return 0; });
+            Host.Run(webMod.Stop);
 
             string[] lines = Host.Log().Substring(logged).Split('\n');
             Assert.Equal("", lines.Last());
@@ -183,7 +183,7 @@ namespace BrineNo.Tests
         public void Test_mode_buttons_stop_and_start_both_servers()
         {
             Assert.True(Start(true));
-            Action<string> click = name => Host.Run(() => { ((Button)Window().Controls[name]).PerformClick(); return 0; });
+            Action<string> click = name => Host.Run(() => ((Button)Window().Controls[name]).PerformClick());
 
             click("btnStop");
             Assert.False(Host.Listening(port));
