@@ -5,6 +5,7 @@ using AxKisWSSLib;
 using AxKisPosAgentLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 
@@ -96,7 +97,8 @@ namespace BrineNo
             Type agentType = typeof(AxKisPosAgentLib.AxKisPosAgent);
 
             ocxPropertys = agentType.GetProperties(BindingFlags.Instance | BindingFlags.Public);
-            ocxMethods = agentType.GetMethods();
+            ocxMethods = agentType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .Where(method => !method.IsSpecialName && method.GetParameters().Length == 0).ToArray();
         }
 
 
@@ -145,16 +147,17 @@ namespace BrineNo
                 }
             }
 
-            if (AgentApproval(functionName) == false)
-            {
-                SendWebSocket(ws, "{\"message\":\"FunctionError\"}");
-                return;
-            }
-
             if (functionName.Equals("KIS_Agent_Stop") == false)
             {
                 approval_ws = ws;
                 isRun = true;
+            }
+
+            if (AgentApproval(functionName) == false)
+            {
+                isRun = false;
+                SendWebSocket(ws, "{\"message\":\"FunctionError\"}");
+                return;
             }
         }
 
@@ -193,7 +196,7 @@ namespace BrineNo
             {
                 jobject = JObject.Parse(root);
 
-                jobject = jobject[funcName].ToObject<JObject>();
+                jobject = (JObject)jobject[funcName];
             }
             catch (Exception e)
             {
@@ -207,43 +210,51 @@ namespace BrineNo
             {
                 if( jobject.ContainsKey(prop.Name) )
                 {
-                    switch (prop.PropertyType.Name)
+                    try
                     {
-                        case "String":
-                        case "string":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<String>(prop.Name), null);
-                            break;
+                        switch (prop.PropertyType.Name)
+                        {
+                            case "String":
+                            case "string":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<String>(prop.Name), null);
+                                break;
 
-                        case "int":
-                        case "Int32":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<Int32>(prop.Name), null);
-                            break;
+                            case "int":
+                            case "Int32":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<Int32>(prop.Name), null);
+                                break;
 
-                        case "Int16":
-                        case "short":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<Int16>(prop.Name), null);
-                            break;
+                            case "Int16":
+                            case "short":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<Int16>(prop.Name), null);
+                                break;
 
-                        case "Int64":
-                        case "long":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<Int64>(prop.Name), null);
-                            break;
+                            case "Int64":
+                            case "long":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<Int64>(prop.Name), null);
+                                break;
 
-                        case "double":
-                        case "Double":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<Double>(prop.Name), null);
-                            break;
+                            case "double":
+                            case "Double":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<Double>(prop.Name), null);
+                                break;
 
-                        case "bool":
-                        case "Boolean":
-                            prop.SetValue(axKisPosAgent1, jobject.Value<Boolean>(prop.Name), null);
-                            break;
+                            case "bool":
+                            case "Boolean":
+                                prop.SetValue(axKisPosAgent1, jobject.Value<Boolean>(prop.Name), null);
+                                break;
 
-                        default:
-                            break;
+                            default:
+                                break;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.Message.ToString());
+                        return false;
                     }
 
-                    log += String.Format("  \"{0}\": \"{1}\"{2}", prop.Name, prop.GetValue(axKisPosAgent1, null).ToString(), Environment.NewLine);
+                    log += String.Format("  \"{0}\": \"{1}\"{2}", prop.Name, prop.GetValue(axKisPosAgent1, null), Environment.NewLine);
                 }
             }
 

@@ -86,6 +86,14 @@ namespace BrineNo.Tests
                 Assert.Equal("{\"message\":\"FunctionNameError\"}", first.Ask("not json"));
                 Assert.Equal("{\"message\":\"FunctionNameError\"}", first.Ask("{\"NoSuchFunction\":{}}"));
                 Assert.Equal("{\"message\":\"JsonError\"}", first.Ask("{\"KIS_Approval\":1004}"));
+                Assert.Equal("{\"message\":\"JsonError\"}", first.Ask("{\"KIS_Approval\":null}"));
+                Assert.Equal("{\"message\":\"JsonError\"}", first.Ask("{\"KIS_Approval\":{\"inTranAmt\":\"1,004\"}}"));
+
+                // Only the agent's own functions are served, not those it inherits as a control.
+                Assert.Equal("{\"message\":\"FunctionNameError\"}", first.Ask("{\"Refresh\":{}}"));
+
+                var reply = JObject.Parse(first.Ask("{\"KIS_Approval\":{\"inTranCode\":null,\"inTranAmt\":1004}}"));
+                Assert.Equal(1004, (int)reply["outTranAmt"]);
 
                 first.Begin(Approval);
                 Assert.Equal("{\"message\":\"IsRun\"}", second.Ask(Approval));
