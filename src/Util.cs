@@ -82,13 +82,16 @@ namespace BrineNo
 
         static string StringFormat(string _strFormat, params string[] args)
         {
-            // The builder is shared static state, so it is emptied before each use; concurrent
-            // callers would interleave their text.
-            sb.Remove(0, sb.Length);
-            sb.Clear(); ;
+            // The builder is shared static state, so it is emptied before each use under a lock;
+            // concurrent callers would otherwise interleave their text.
+            lock (sb)
+            {
+                sb.Remove(0, sb.Length);
+                sb.Clear(); ;
 
 
-            return sb.AppendFormat(_strFormat, args).ToString();
+                return sb.AppendFormat(_strFormat, args).ToString();
+            }
         }
 
         /// <summary>
