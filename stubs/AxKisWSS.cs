@@ -74,7 +74,8 @@ namespace AxKisWSSLib
 
         private WebSocketServer server;
         private readonly ConcurrentDictionary<int, Session> sessions = new ConcurrentDictionary<int, Session>();
-        private int lastFd;
+        // Shared by every server in the process, as socket descriptors are: no two clients get one number.
+        private static int lastFd;
 
         public void Init()
         {
@@ -189,8 +190,7 @@ namespace AxKisWSSLib
 
             protected override void OnOpen()
             {
-                lock (owner.sessions)
-                    fd = ++owner.lastFd;
+                fd = System.Threading.Interlocked.Increment(ref lastFd);
                 owner.sessions[fd] = this;
                 owner.Raise(() => owner.OnClientSocketConnected?.Invoke(owner, new _DKisWSSEvents_OnClientSocketConnectedEvent(fd)));
             }
