@@ -189,7 +189,7 @@ namespace BrineNo
         {
             Util.call_websocket_log_print_rtn("AgentDataSet", "STAT");
 
-            String log = String.Format("{0}", Environment.NewLine);
+            String log = Environment.NewLine;
             JObject jobject;
 
             try
@@ -200,7 +200,7 @@ namespace BrineNo
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
                 return false;
             }
 
@@ -250,7 +250,7 @@ namespace BrineNo
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine(e.Message.ToString());
+                        Console.WriteLine(e.Message);
                         return false;
                     }
 
@@ -308,8 +308,6 @@ namespace BrineNo
 
                     if (name.Length > 3 && name.Substring(0, 3).Equals("out"))
                     {
-                        String type = prop.PropertyType.Name;
-
                         jobj.Add(name, new JValue(prop.GetValue(axKisPosAgent1, null)));
                     }
                 }
@@ -369,11 +367,7 @@ namespace BrineNo
         {
             Util.call_websocket_log_print_rtn("Agent 응답 수신", "STAT");
 
-            WSCallback ws = new WSCallback();
-
-            ws = approval_ws;
-
-            this.SendWebSocket(ws, GetResphonse());
+            this.SendWebSocket(approval_ws, GetResphonse());
 
             isRun = false;
         }
