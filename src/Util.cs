@@ -66,17 +66,14 @@ namespace BrineNo
             }
 
             mut.ReleaseMutex();
-
-            return;
-
         }
 
-        public static byte[] Str2BytAry(string bytValue)
+        public static byte[] Str2BytAry(string strValue)
         {
 
             // Encoding.Default is the machine's ANSI code page, so the log bytes depend on the
             // system locale.
-            return Encoding.Default.GetBytes(bytValue);
+            return Encoding.Default.GetBytes(strValue);
            
         }
 
@@ -86,8 +83,7 @@ namespace BrineNo
             // concurrent callers would otherwise interleave their text.
             lock (sb)
             {
-                sb.Remove(0, sb.Length);
-                sb.Clear(); ;
+                sb.Clear();
 
 
                 return sb.AppendFormat(_strFormat, args).ToString();
@@ -124,10 +120,6 @@ namespace BrineNo
             {
 
             }
-
-            szLog = "";
-
-            return;
         }
 
         /// <summary>
@@ -231,8 +223,7 @@ namespace BrineNo
                 Encoding e = myEncoding.GetEncoding();
                 byte[] originalByte = e.GetBytes(str);
 
-                Encoding utf7 = Encoding.UTF8;
-                byte[] encodingByte = Encoding.Convert(eucKr, utf7, originalByte);
+                byte[] encodingByte = Encoding.Convert(eucKr, Encoding.UTF8, originalByte);
             }
         }
     }
